@@ -84,12 +84,12 @@ namespace RainierCompendium
              for (int i = 1; i < data.Length; i++) {
                 var row = data[i].Split(',');
                 //row[0] is model name
-                if (row.Length <= 1) {
+                if (row.Length <= 1 || row[1].Length < textToSnip) {
                     continue;
                 }
                 var avatarItem = row[1];
                 // Strips the 6-character "-d.tga" suffix, so "x-d.tga" becomes "x". A name shorter
-                // than 6 characters throws.
+                // than 6 characters was skipped above.
                 var parsedAvatarItem = avatarItem.Substring(0, avatarItem.Length - textToSnip);
                 totalCount++;
                 if (compendium.AddKey(parsedAvatarItem)) {
@@ -160,7 +160,7 @@ namespace RainierCompendium
                     if (entry.Length >= 2) {
                         var itemName = entry[1].Trim();
                         // check if the itemName ends with a "-e", "-m", "-n", "-t", "-a", "_b" or "_c" which indicates an extra file
-                        var suffix = itemName.Substring(itemName.Length - 2);
+                        var suffix = itemName.Length < 2 ? itemName : itemName.Substring(itemName.Length - 2);
                         if (suffix == "-e" || suffix == "-m" || suffix == "-n" || suffix == "-t" || suffix == "_b" || suffix == "_c" || suffix == "-a") {
                             // this is not a file we want to index (it was already indexed)
                             Console.WriteLine($"skipping avatar item '{itemName}' because it's a component and the base is already in the compendium.");

@@ -52,7 +52,7 @@ namespace RainierCompendium.Tests
         [Fact]
         public void UpdatesFromAvatarCsv()
         {
-            var c = Update("modelName,texture\nm1,shirt_1-d.tga\nm2,Hat_2-d.tga\n");
+            var c = Update("modelName,texture\nm1,shirt_1-d.tga\nm3,\nm4,x.tga\nm2,Hat_2-d.tga\n");
             Assert.Equal(new[] { "shirt_1", "hat_2" }, c.ToClientServiceDictionary().Keys);
         }
 
@@ -132,7 +132,7 @@ namespace RainierCompendium.Tests
         public void AvatarManifestSkipsComponentsAndOddNames()
         {
             var c = Update(Entries(new[] { "hat_1-2", "hat_1-e", "hat_1-m", "hat_1-n", "hat_1-t", "hat_1-a",
-                "hat_1-2_b", "hat_1-2_c", "hat_thumbs_list", "hat_12", "hat_1-2-3" }));
+                "hat_1-2_b", "hat_1-2_c", "hat_thumbs_list", "hat_12", "hat_1-2-3", "a" }));
             Assert.Equal(new[] { "hat_1-2" }, c.ToClientServiceDictionary().Keys);
         }
 
