@@ -101,7 +101,6 @@ namespace RainierCompendium
                 }
             }
             Console.WriteLine($"added {addedCount} out of {totalCount} entries");
-            return ;
         }
 
         private static void ParseReferenceCardsJson(string[] data, ref Compendium compendium) {
@@ -135,7 +134,6 @@ namespace RainierCompendium
                 }
             }
             Console.WriteLine($"added {addedCount} out of {totalCount} entries");
-            return;
         }
 
         private static bool IsAvatarManifest(string fifthLine) {
