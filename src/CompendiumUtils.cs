@@ -79,18 +79,18 @@ namespace RainierCompendium
             int addedCount = 0;
             int totalCount = 0;
             //"-d.tga"
-            var textToSnip = "-d.tga".Length;
+            var lengthToSnip = "-d.tga".Length;
              // Starts at 1 to skip the modelName header row.
              for (int i = 1; i < data.Length; i++) {
                 var row = data[i].Split(',');
                 //row[0] is model name
-                if (row.Length <= 1 || row[1].Length < textToSnip) {
+                if (row.Length <= 1 || row[1].Length < lengthToSnip) {
                     continue;
                 }
                 var avatarItem = row[1];
                 // Strips the 6-character "-d.tga" suffix, so "x-d.tga" becomes "x". A name shorter
                 // than 6 characters was skipped above.
-                var parsedAvatarItem = avatarItem.Substring(0, avatarItem.Length - textToSnip);
+                var parsedAvatarItem = avatarItem.Substring(0, avatarItem.Length - lengthToSnip);
                 totalCount++;
                 if (compendium.AddKey(parsedAvatarItem)) {
                     Console.WriteLine($"added {parsedAvatarItem}");
@@ -136,8 +136,8 @@ namespace RainierCompendium
             Console.WriteLine($"added {addedCount} out of {totalCount} entries");
         }
 
-        private static bool IsAvatarManifest(string fifthLine) {
-            var entry = fifthLine.Split(':');
+        private static bool IsAvatarManifest(string sixthLine) {
+            var entry = sixthLine.Split(':');
             if (entry.Length < 2) {
                 return false;
             }
